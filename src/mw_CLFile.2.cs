@@ -326,8 +326,8 @@ namespace mw_CLFile
             // DETERMINE IF A TOOL OR DRILL CHANGE IS NEEDED!
             if (TOOLNAME != "")
             {
-                // An empty Item1 marks the first tool seen, so this branch records the tool
-                // without asking for a change. If neither TOOLNAME nor TNAME is in toolDictionary,
+                // An empty Item1 marks the first tool seen, so this branch records the tool and
+                // asks for its setup. If neither TOOLNAME nor TNAME is in toolDictionary,
                 // _PrevToolXData stays empty and the next tool line lands here again.
                 if (string.IsNullOrEmpty(_PrevToolXData.Item1))
                 {
@@ -342,7 +342,7 @@ namespace mw_CLFile
                         _PrevToolXData = System.Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
                     }
 
-                    _ToolChangeRequired = false;
+                    _ToolChangeRequired = true;
                 }
                 else
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml.Serialization;
 using System.Text;
 using Autodesk.AutoCAD.Geometry;
@@ -11,6 +12,91 @@ using Microsoft.VisualBasic.CompilerServices;
 
 namespace mw_CLFile {
     public partial class mw_CLFile {
+        // Set by the host before a run.
+        public string _Machine;
+        // A folder, ending in its separator.
+        public string _FileLoc;
+        // Without extension.
+        public string _FileName;
+        public bool _Metric;
+        public double _IndexFeedRate;
+        public MachineInformation _MachineInformation;
+        // A tool number, or a tool name, to the tool and its lists of aggregate tool numbers.
+        public Dictionary<string, Tuple<MWTool, List<List<string>>>> toolDictionary;
+        // CutBlkData items in cut order.
+        public Collection _CutBlkDataCol;
+        public bool _StockDefined;
+        public bool _WorkPieceDefined;
+        public bool _InAutomation;
+        public double _CornerOfNest_X;
+        public double _CornerOfNest_Y;
+        public double _CornerOfNest_Z;
+        public string _MaterialXdim;
+        public string _MaterialYdim;
+        public string _MaterialThk;
+        public bool _DisplayCLOnly;
+        public bool Axis5On;
+        public bool NutatedAngles;
+        // Handed back after a run.
+        public SurfCutDataStruc SurfCutData;
+
+        private double _Units;
+        private Collection _MWCLDataCol;
+        private MWTool _CurrentTool;
+        private MWTool _LastTool;
+        private MachineHead _CurrentHead;
+        private MachineHead _PreviousHead;
+        private string _CutterType;
+        private double _HolderFactor;
+        private double _ArborFactor;
+        private Collection _DrillDiameters;
+        private string _MotionMode;
+        private int _FeedRate;
+        private int _RapidRate;
+        private int _OperationNumber;
+        private int _BlkNumber;
+        private string _Zero;
+        private int _Decs;
+        private string _DecsStr;
+        private double _Tol;
+        private double _Aaxis;
+        private double _Baxis;
+        private double _Caxis;
+        private bool _FourAxisCut;
+        private bool _InPlanView;
+        // A Point3d, or nothing before the first entity.
+        private object _LastPt;
+        private Point3d _LastStrPt;
+        private Point3d _LastEndPt;
+        private string lastMove = "";
+        private string lastMoveType;
+        private bool _CutBlksStart;
+        private bool _OnStartOfCutBlk;
+        private bool _NextCutBlkAvailable;
+        private Point3d _CutBlkStrPt;
+        private Point3d _CutBlkEndPt;
+        private Point3d _NextCutBlkStrPt;
+        private double _CutDepth;
+        private bool operationRowsInserted;
+        private string _CutComp = "";
+        private bool _CutCompOn;
+        private bool _CutCompInProgress;
+        private string _LastCutCompOutput = "";
+        private bool _ToolChangeRequired;
+        private bool _BinaryDrillChangeRequired;
+        private bool _SlaveDrillChangeRequired;
+        private Tuple<string, string> _PrevToolXData = Tuple.Create("", "");
+        private string binaryDrills = "";
+        private string _PrevBinaryDrills = "";
+        private List<string> slaveData;
+        private string xDataDepth;
+        private Point3d _ORIGIN;
+        private double _XDIM;
+        private double _YDIM;
+        private double _ZDIM;
+        private Stock _Stock;
+        private string _quote = "\"";
+
         // Subroutine to Output Operation Cutblock Motion in OP table.
         private void GetCutBlkData(Point3d pt)
         {
@@ -755,6 +841,210 @@ namespace mw_CLFile {
             }
 
             return getVecAngle;
+        }
+
+        // The start: turns the drawing's CL entities, in order, into <_FileLoc><_FileName>.cl, then
+        // writes the stock STL and the batch file that starts the simulator.
+        public void Create_MW_CL(Collection CLObjs)
+        {
+            _Units = _Metric ? 25.4d : 1d;
+            _CurrentHead = (MachineHead)(_MachineInformation.MachineHeads[1] ?? default(MachineHead));
+            CL_Start_to_MW();
+            foreach (RcimCLData CLObj in CLObjs)
+            {
+                if (CLObj.cldata is CLText)
+                {
+                    CL_Text_to_MW(CLObj);
+                }
+                else if (CLObj.cldata is CL2DPolyline)
+                {
+                    CL_2DPolyline_to_MW(CLObj);
+                }
+            }
+
+            // The open operation is closed as a tool change closes one.
+            if (_OperationNumber > 1)
+            {
+                if (_CutCompInProgress)
+                {
+                    _MWCLDataCol.Add("MW_CC_STOP");
+                    _CutCompInProgress = false;
+                }
+
+                _MWCLDataCol.Add("MW_OP_END");
+            }
+
+            using (var writer = new StreamWriter(_FileLoc + _FileName + ".cl"))
+            {
+                foreach (object line in _MWCLDataCol)
+                    writer.WriteLine(line);
+            }
+
+            WriteStockStl();
+            Create_MW_BAT();
+            Create_SurfCut_Data();
+        }
+
+        // Writes _Stock as an ASCII STL box from (0,0,0) to its sizes, in the frame of the moves,
+        // for the batch file's -stock; nothing when a size is 0.
+        private void WriteStockStl()
+        {
+            double[] size = { _Stock.XDim, _Stock.YDim, _Stock.ZDim };
+            if (Array.IndexOf(size, 0d) >= 0)
+            {
+                return;
+            }
+
+            var stl = new StringBuilder("solid stock\n");
+            // Two triangles a face, on the face's axis at 0 and at its size, the corners in
+            // counter-clockwise order seen from outside.
+            for (int axis = 0; axis < 3; axis++)
+            {
+                for (int side = 0; side < 2; side++)
+                {
+                    int[,] corners = side == 1 ? new int[,] { { 0, 0 }, { 1, 0 }, { 1, 1 }, { 0, 1 } } : new int[,] { { 0, 0 }, { 0, 1 }, { 1, 1 }, { 1, 0 } };
+                    var normal = new double[3];
+                    normal[axis] = side == 1 ? 1d : -1d;
+                    for (int triangle = 0; triangle < 2; triangle++)
+                    {
+                        stl.Append("facet normal " + StlNumbers(normal) + "\nouter loop\n");
+                        foreach (int corner in new[] { 0, 1 + triangle, 2 + triangle })
+                        {
+                            var vertex = new double[3];
+                            vertex[axis] = side * size[axis];
+                            vertex[(axis + 1) % 3] = corners[corner, 0] * size[(axis + 1) % 3];
+                            vertex[(axis + 2) % 3] = corners[corner, 1] * size[(axis + 2) % 3];
+                            stl.Append("vertex " + StlNumbers(vertex) + "\n");
+                        }
+
+                        stl.Append("endloop\nendfacet\n");
+                    }
+                }
+            }
+
+            stl.Append("endsolid stock\n");
+            File.WriteAllText(_FileLoc + _FileName + ".stl", stl.ToString());
+        }
+
+        private string StlNumbers(double[] values)
+        {
+            return string.Join(" ", Array.ConvertAll(values, v => v.ToString(_DecsStr, System.Globalization.CultureInfo.InvariantCulture)));
+        }
+
+        // Appends "cmd X.. Y.. Z.. A.. B.. C.. ": the point measured from _ORIGIN and moved by the
+        // current tool's offsets, with extra added to Z.
+        private void mw_Motion(ref StringBuilder sb, string cmd, double x, double y, double z, double a, double b, double c, double extra)
+        {
+            sb.Append(cmd + " ");
+            sb.Append("X" + (x - _ORIGIN.X + _CurrentTool.XOffset).ToString(_DecsStr) + " ");
+            sb.Append("Y" + (y - _ORIGIN.Y + _CurrentTool.YOffset).ToString(_DecsStr) + " ");
+            sb.Append("Z" + (z - _ORIGIN.Z + _CurrentTool.ZOffset + extra).ToString(_DecsStr) + " ");
+            sb.Append("A" + a.ToString(_DecsStr) + " ");
+            sb.Append("B" + b.ToString(_DecsStr) + " ");
+            sb.Append("C" + c.ToString(_DecsStr) + " ");
+        }
+
+        // The rapid feed with its acceleration ramp: a move shorter than the ramp (1 inch, or its
+        // length in mm) gets its share of the rapid rate, at least 1.
+        private double IndexTime_RampCalc(double len, int rapidRate)
+        {
+            double rampLength = 1d * _Units;
+            if (len >= rampLength)
+            {
+                return rapidRate;
+            }
+
+            return Math.Max(1d, Math.Round(rapidRate * len / rampLength));
+        }
+
+        // Starts cutter compensation on the side that CUTCOM set, when the tool has compensation
+        // and none is in progress.
+        private void CutterComp(Collection nccode, ref Collection xdata)
+        {
+            string side = _CutComp.ToUpper();
+            if (_CutCompOn & !_CutCompInProgress & (side == "LEFT" | side == "RIGHT"))
+            {
+                _LastCutCompOutput = "MW_CC_START " + side;
+                _MWCLDataCol.Add(_LastCutCompOutput);
+                _CutCompInProgress = true;
+            }
+        }
+
+        private void DefineStock()
+        {
+            _Stock.Origin = _ORIGIN;
+            _Stock.XDim = _XDIM;
+            _Stock.YDim = _YDIM;
+            _Stock.ZDim = _ZDIM;
+        }
+
+        private void ChangeView()
+        {
+            _InPlanView = true;
+        }
+
+        // The direction of the cut block, in degrees.
+        private double SawCutAngle()
+        {
+            return VecAngle2Pts(_CutBlkStrPt, _CutBlkEndPt);
+        }
+
+        // The saw tool's X and Y offsets turned by the C axis about Z.
+        private Vector3d SawOffsets()
+        {
+            double c = _Caxis * Math.PI / 180d;
+            return new Vector3d(_CurrentTool.X * Math.Cos(c) - _CurrentTool.Y * Math.Sin(c), _CurrentTool.X * Math.Sin(c) + _CurrentTool.Y * Math.Cos(c), _CurrentTool.Z);
+        }
+
+        // The diameter of the head's tool of that number, else the current tool's.
+        private double GetAggregateDiameter(ref MachineHead head, Point3d strt, string toolNumber)
+        {
+            if (head.Tools.Contains(toolNumber))
+            {
+                return ((MachineTool)head.Tools[toolNumber]).Diameter;
+            }
+
+            return _CurrentTool.Diameter;
+        }
+
+        // Defines the tool from its sim block in the working drawing: the block's width along X is
+        // the diameter and its height along Y the length. False where the drawing has no such block.
+        private bool BuildToolDefUsingSimBlk(ref MWTool tool)
+        {
+            Database db = HostApplicationServices.WorkingDatabase;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(db.BlockTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                if (!bt.Has(tool.ToolSimBlockName))
+                {
+                    return false;
+                }
+
+                var btr = (BlockTableRecord)tr.GetObject(bt[tool.ToolSimBlockName], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                Extents3d extents = default(Extents3d);
+                bool first = true;
+                foreach (ObjectId id in btr)
+                {
+                    Extents3d entityExtents = ((Base)tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).GeometricExtents;
+                    if (first)
+                    {
+                        extents = entityExtents;
+                    }
+                    else
+                    {
+                        extents.AddExtents(entityExtents);
+                    }
+
+                    first = false;
+                }
+
+                tool.Diameter = extents.MaxPoint.X - extents.MinPoint.X;
+                tool.Length = extents.MaxPoint.Y - extents.MinPoint.Y;
+                tr.Commit();
+            }
+
+            BuildParametricTool();
+            return true;
         }
     }
 }
