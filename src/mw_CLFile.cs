@@ -868,7 +868,6 @@ namespace mw_CLFile {
                 if (_CutCompInProgress)
                 {
                     _MWCLDataCol.Add("MW_CC_STOP");
-                    _CutCompInProgress = false;
                 }
 
                 _MWCLDataCol.Add("MW_OP_END");
