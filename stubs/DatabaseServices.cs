@@ -156,8 +156,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                return new Extents3d(new Point3d(Math.Min(_start.X, _end.X), Math.Min(_start.Y, _end.Y), Math.Min(_start.Z, _end.Z)),
-                    new Point3d(Math.Max(_start.X, _end.X), Math.Max(_start.Y, _end.Y), Math.Max(_start.Z, _end.Z)));
+                var extents = new Extents3d(_start, _start);
+                extents.AddExtents(new Extents3d(_end, _end));
+                return extents;
             }
         }
     }

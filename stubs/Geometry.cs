@@ -66,6 +66,12 @@ namespace Autodesk.AutoCAD.Geometry
             get { return Math.Sqrt(DotProduct(this)); }
         }
 
+        internal Vector3d GetNormal()
+        {
+            double length = Length;
+            return new Vector3d(X / length, Y / length, Z / length);
+        }
+
         internal double DotProduct(Vector3d v)
         {
             return X * v.X + Y * v.Y + Z * v.Z;
@@ -101,14 +107,13 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public Plane(Point3d origin, Vector3d normal)
         {
-            double length = normal.Length;
-            Normal = new Vector3d(normal.X / length, normal.Y / length, normal.Z / length);
+            Normal = normal.GetNormal();
             // The arbitrary axis rule: the X axis is world Y × normal when the normal is near world Z,
             // else world Z × normal.
             Vector3d x = Math.Abs(Normal.X) < 1.0 / 64 && Math.Abs(Normal.Y) < 1.0 / 64
                 ? new Vector3d(0, 1, 0).CrossProduct(Normal)
                 : new Vector3d(0, 0, 1).CrossProduct(Normal);
-            XAxis = new Vector3d(x.X / x.Length, x.Y / x.Length, x.Z / x.Length);
+            XAxis = x.GetNormal();
         }
 
         internal Vector3d Normal { get; }
