@@ -56,9 +56,9 @@ namespace mw_CLFile
                             }
                             else if (Strings.UCase(CurrentLine).StartsWith("MXDIM/") == true)
                             {
-                                // The M-prefixed form has a 7-character prefix, for example
+                                // The M-prefixed form has a 6-character prefix, for example
                                 // "MXDIM/48" gives "48".
-                                CurrentLine = CurrentLine.Substring(7);
+                                CurrentLine = CurrentLine.Substring(6);
                                 if (CurrentLine == "")
                                     CurrentLine = "0";
                                 _XDIM = Conversions.ToDouble(CurrentLine);
@@ -74,7 +74,7 @@ namespace mw_CLFile
                             }
                             else if (Strings.UCase(CurrentLine).StartsWith("MYDIM/") == true)
                             {
-                                CurrentLine = CurrentLine.Substring(7);
+                                CurrentLine = CurrentLine.Substring(6);
                                 if (CurrentLine == "")
                                     CurrentLine = "0";
                                 _YDIM = Conversions.ToDouble(CurrentLine);
@@ -90,7 +90,7 @@ namespace mw_CLFile
                             }
                             else if (Strings.UCase(CurrentLine).StartsWith("MZDIM/") == true)
                             {
-                                CurrentLine = CurrentLine.Substring(7);
+                                CurrentLine = CurrentLine.Substring(6);
                                 if (CurrentLine == "")
                                     CurrentLine = "0";
                                 _ZDIM = Conversions.ToDouble(CurrentLine);

@@ -8,11 +8,13 @@ namespace tests
 {
     public class SimDataTests
     {
-        [Fact]
-        public void StockXdataSetsTheOriginOfTheMovesAndTheStockBox()
+        [Theory]
+        [InlineData("")]
+        [InlineData("M")]
+        public void StockXdataSetsTheOriginOfTheMovesAndTheStockBox(string prefix)
         {
             var job = new Job();
-            job.ToolChange("1", "XDIM/10", "YDIM/6", "ZDIM/0.75", "ORIGIN/2,3,5");
+            job.ToolChange("1", prefix + "XDIM/10", prefix + "YDIM/6", prefix + "ZDIM/0.75", "ORIGIN/2,3,5");
             // Feeds round half to even.
             job.Polyline("CUT", Lines("FEDRAT/250.5"), null, Line(2, 3, 0, 6, 3, 0));
 
