@@ -44,7 +44,7 @@ namespace mw_CLFile
 				// When the part has no workpiece STL, the machine's shared werkstueck.stl is
 				// removed. This stops the simulator from showing a workpiece left over from an
 				// earlier run.
-				writer.WriteLine("if not exist .\\" + this._FileName + "_wp.stl (");
+				writer.WriteLine("if not exist \".\\" + this._FileName + "_wp.stl\" (");
 				writer.WriteLine("if exist " + workpieceStl + " (");
 				writer.WriteLine("del " + workpieceStl);
 				writer.WriteLine("))");
@@ -53,9 +53,9 @@ namespace mw_CLFile
 				writer.WriteLine("");
 				writer.WriteLine("set MACHDIR= -mwsimwrkdir %CONF%\\mwsimfiles\\");
 				writer.WriteLine("set INIMACH= -initial_machine " + this._Machine);
-				writer.WriteLine("set PARTSTL=-stl .\\" + this._FileName + "_wp.stl");
-				writer.WriteLine("set STOCK=-stock  .\\" + this._FileName + ".stl");
-				writer.WriteLine("set SIMFILE=-mwsim  .\\" + this._FileName + ".cl");
+				writer.WriteLine("set PARTSTL=-stl \".\\" + this._FileName + "_wp.stl\"");
+				writer.WriteLine("set STOCK=-stock  \".\\" + this._FileName + ".stl\"");
+				writer.WriteLine("set SIMFILE=-mwsim  \".\\" + this._FileName + ".cl\"");
 				writer.WriteLine("set PARTOFFSET=-part_offset 0.0");
 				writer.WriteLine("set PARTTOL=-part_tol 0.0010");
 				writer.WriteLine("set BTW_COLL=-between_moves_coll_check  1");

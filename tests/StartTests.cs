@@ -46,14 +46,18 @@ namespace tests
         {
             var job = new Job();
             job.Plugin._WorkPieceDefined = workPieceDefined;
-            File.WriteAllText(job.Folder + "job_wp.stl", "solid wp");
-            job.Run();
+            // A drawing name with a space: each path is quoted so that it stays one argument.
+            job.Plugin._FileName = "my job";
+            File.WriteAllText(job.Folder + "my job_wp.stl", "solid wp");
+            job.Plugin.Create_MW_CL(job.Entities);
 
-            string[] bat = File.ReadAllLines(job.Folder + "job.bat");
+            string[] bat = File.ReadAllLines(job.Folder + "my job.bat");
+            Assert.Contains("if not exist \".\\my job_wp.stl\" (", bat);
             Assert.Contains("set INIMACH= -initial_machine Router", bat);
-            Assert.Contains("set STOCK=-stock  .\\job.stl", bat);
-            Assert.Contains("set SIMFILE=-mwsim  .\\job.cl", bat);
-            Assert.Equal(workPieceDefined, File.Exists(job.Folder + "job_wp.stl"));
+            Assert.Contains("set PARTSTL=-stl \".\\my job_wp.stl\"", bat);
+            Assert.Contains("set STOCK=-stock  \".\\my job.stl\"", bat);
+            Assert.Contains("set SIMFILE=-mwsim  \".\\my job.cl\"", bat);
+            Assert.Equal(workPieceDefined, File.Exists(job.Folder + "my job_wp.stl"));
         }
 
         [Fact]
