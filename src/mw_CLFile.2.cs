@@ -125,13 +125,14 @@ namespace mw_CLFile
                                 _CutCompInProgress = false;
                         }
 
-                        // The exact text "DRILLUPOFF" is excluded, because it would otherwise
-                        // match the DRILL prefix and be taken as a tool name.
+                        // The exact text "DRILLUPOFF" and the TOOL_IJK orientation lines are
+                        // excluded, because they would otherwise match the DRILL or TOOL prefix
+                        // and be taken as a tool name.
                         if (((Strings.UCase(CurrentLine).StartsWith("MAINTOOL") ||
                             Strings.UCase(CurrentLine).StartsWith("TOOL") ||
                             Strings.UCase(CurrentLine).StartsWith("DRILL") ||
                             Strings.UCase(CurrentLine).StartsWith("HDRILL")) &&
-                            CurrentLine != "DRILLUPOFF"))
+                            CurrentLine != "DRILLUPOFF" && !Strings.UCase(CurrentLine).StartsWith("TOOL_IJK")))
                         {
                             // A new tool line discards any slave list from an earlier line, so
                             // only TSLAVE lines that follow this tool are gathered.

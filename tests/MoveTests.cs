@@ -114,7 +114,7 @@ namespace tests
         [InlineData(true, "4TH_AXIS/30", "5TH_AXIS/45", 45, 0, 30)]
         public void FiveAxisXdataSetsTheRotaryAxes(bool nutated, string first, string second, double a, double b, double c)
         {
-            var job = new Job(Head("ROUTER5", "XYZAC", new MachineTool { Number = "1" }));
+            var job = new Job(Head("ROUTER5", "XYZAC", new MachineTool { Number = "1", Z = 1 }));
             job.AddTool(new MWTool { Number = "1", Description = "Router bit", Diameter = 0.5, Length = 3 });
             // A tilted block: with 5-axis output the xdata, not the normal, sets the axes.
             job.AddCutBlock("1", new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Vector3d(1, 0, 0));
@@ -122,8 +122,12 @@ namespace tests
             job.Plugin.NutatedAngles = nutated;
             job.ToolChange("1");
             job.Polyline("CUT", Lines(first, second), null, Line(0, 0, 0, 4, 0, 0));
+            // No tool change follows the axis lines, so the next polyline keeps the head's tool offset.
+            job.Polyline("CUT", null, null, Line(4, 0, 0, 8, 0, 0));
+            string[] lines = job.Run();
 
-            Assert.Equal(Move("MW_RELMOVE", 4, 0, 0, a, b, c) + "F500 BLK01 #", job.Run()[15]);
+            Assert.Equal(Move("MW_RELMOVE", 4, 0, 1, a, b, c) + "F500 BLK01 #", lines[15]);
+            Assert.Equal(Move("MW_RELMOVE", 8, 0, 1, a, b, c) + "F500 BLK02 #", lines[16]);
         }
     }
 }
