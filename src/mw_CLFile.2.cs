@@ -239,6 +239,7 @@ namespace mw_CLFile
                                     {
                                         _Caxis = 0;
                                         _Aaxis = 0;
+                                        _Baxis = 0;
                                     }
                                     else
                                     {
@@ -453,10 +454,9 @@ namespace mw_CLFile
 
             ToolBodyDefU = _CurrentTool.Diameter;
             ToolLength = _CurrentTool.Length;
-            // The shank defaults add up to 0.875 × _Units. A shorter length falls back to 4, which
-            // is not scaled by _Units.
+            // The shank defaults add up to 0.875 × _Units. A shorter length falls back to 4 × _Units.
             if (ToolLength < ShankDefU + ShankDefZ + ShankDefDia)
-                ToolLength = 4d;
+                ToolLength = 4d * _Units;
 
             if (_CurrentHead.Name.ToUpper().Contains("SAW"))
             {
