@@ -226,7 +226,7 @@ namespace mw_CLFile {
                     _CurrentTool.ToolAggregateToolNumbers = null;
                 }
 
-                string baseNumber = _CurrentTool.Number;
+                string baseNumber = b.ToolNumber;
                 List<string> aggrNums = _CurrentTool.ToolAggregateToolNumbers;
                 // An aggregate tool forces a change to plan view before output, if the view is not
                 // already plan.
@@ -277,7 +277,7 @@ namespace mw_CLFile {
                 }
 
                 // Check if tool change is required
-                // Find the head that holds the current tool and all of its aggregate tools
+                // Find the head that holds the cut block's tool and all of the aggregate tools
                 Collection heads = _MachineInformation.MachineHeads;
                 int curHead = 0;
 
@@ -711,7 +711,7 @@ namespace mw_CLFile {
                     {
                         foreach (var toolNumber in _CurrentTool.ToolAggregateToolNumbers)
                         {
-                            _CurrentTool.Diameter = GetAggregateDiameter(ref head, strt, toolNumber);
+                            _CurrentTool.Diameter = GetAggregateDiameter(ref _CurrentHead, strt, toolNumber);
                             _CurrentTool.Number = toolNumber;
                             _CurrentTool.CornerRadius = 0d;
                             _MWCLDataCol.Add("MW_TOOL_NAME " + toolNumber);
