@@ -146,14 +146,14 @@ namespace mw_CLFile
 				CLText textData = CLObj.cldata == null ? default(CLText) : (CLText)CLObj.cldata;
 				Autodesk.AutoCAD.Geometry.Point3d pt = textData.pt;
 				string text = textData.text;
-				Microsoft.VisualBasic.Collection collection = CLObj.nccode;
-				Microsoft.VisualBasic.Collection collection2 = textData.xdata;
-				if (Microsoft.VisualBasic.Information.IsNothing(collection2))
+				Microsoft.VisualBasic.Collection nccode = CLObj.nccode;
+				Microsoft.VisualBasic.Collection xdata = textData.xdata;
+				if (Microsoft.VisualBasic.Information.IsNothing(xdata))
 				{
-					collection2 = new Microsoft.VisualBasic.Collection();
+					xdata = new Microsoft.VisualBasic.Collection();
 				}
-				collection2.Add(text);
-				this.GetSIMData(collection2);
+				xdata.Add(text);
+				this.GetSIMData(xdata);
 				// Cutter compensation is closed exactly once when it is switched OFF. This
 				// requires that compensation was on, no change is pending, and a comp line was
 				// already written that was not a stop.
@@ -166,17 +166,17 @@ namespace mw_CLFile
 					this._MWCLDataCol.Add(sb2.ToString());
 					this._LastCutCompOutput = sb2.ToString();
 				}
-				if (!Microsoft.VisualBasic.Information.IsNothing(collection) && !this._DisplayCLOnly)
+				if (!Microsoft.VisualBasic.Information.IsNothing(nccode) && !this._DisplayCLOnly)
 				{
-					double num = 0.0;
-					double num2 = 0.0001;
+					double extra = 0.0;
+					double step = 0.0001;
 					if (this._Metric)
 					{
-						num2 = 0.01;
+						step = 0.01;
 					}
-					foreach (object obj in collection)
+					foreach (object obj in nccode)
 					{
-						string text2 = Microsoft.VisualBasic.CompilerServices.Conversions.ToString(obj);
+						string ncLine = Microsoft.VisualBasic.CompilerServices.Conversions.ToString(obj);
 						// Block numbers below 10 are zero-padded to two digits, as in BLK01. Once
 						// past 9 the pad is dropped for good.
 						if (this._BlkNumber > 9)
@@ -184,20 +184,20 @@ namespace mw_CLFile
 							this._Zero = "";
 						}
 						var sb3 = new System.Text.StringBuilder(2048);
-						this.mw_Motion(ref sb3, "MW_RELMOVE", pt.X, pt.Y, pt.Z, this._Aaxis, this._Baxis, this._Caxis, num);
+						this.mw_Motion(ref sb3, "MW_RELMOVE", pt.X, pt.Y, pt.Z, this._Aaxis, this._Baxis, this._Caxis, extra);
 						sb3.Append("F0 ");
 						sb3.Append("BLK" + this._Zero + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(this._BlkNumber));
 						if (!this._DisplayCLOnly)
 						{
-							sb3.Append(" #" + text2);
+							sb3.Append(" #" + ncLine);
 						}
 						this._MWCLDataCol.Add(sb3.ToString());
 						this._BlkNumber++;
 						// Each NC line of the text gets its own block at the same point. The
 						// alternating offset, for example 0, 0.0001, 0 in inch units, keeps the
 						// consecutive lines distinct.
-						num += num2;
-						num2 = -num2;
+						extra += step;
+						step = -step;
 						this.lastMove = sb3.ToString();
 						this.lastMoveType = this._MotionMode;
 					}
@@ -216,7 +216,7 @@ namespace mw_CLFile
 			string lastNcCodeStr = "";
 			try
 			{
-				Microsoft.VisualBasic.Collection collection = CLObj.nccode;
+				Microsoft.VisualBasic.Collection nccode = CLObj.nccode;
 				CL2DPolyline polyline = CLObj.cldata == null ? default(CL2DPolyline) : (CL2DPolyline)CLObj.cldata;
 				Microsoft.VisualBasic.Collection xdata = polyline.xdata;
 				Microsoft.VisualBasic.Collection segments = polyline.segments;
@@ -269,16 +269,16 @@ namespace mw_CLFile
 						CLLine cLLine2 = (CLLine)value;
 						xdata = cLLine2.xdata;
 						this.GetSIMData(xdata);
-						double num;
+						double feedRate;
 						if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(this._MotionMode, "RAPID", false) == 0)
 						{
 							// Rapid moves get a time-ramped rate based on segment length. Feed
 							// moves use the fixed feed rate.
-							num = this.IndexTime_RampCalc(cLLine2.len, this._RapidRate);
+							feedRate = this.IndexTime_RampCalc(cLLine2.len, this._RapidRate);
 						}
 						else
 						{
-							num = (double)this._FeedRate;
+							feedRate = this._FeedRate;
 						}
 						if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(this._MotionMode, "FEED", false) == 0
 							& this._CurrentHead.Name.ToUpper().Contains("SAW"))
@@ -291,23 +291,23 @@ namespace mw_CLFile
 						// When a polyline carries more NC lines than segments, the surplus lines
 						// are first emitted at the first segment's end, one block each. This
 						// leaves one NC line per remaining segment.
-						if (!Microsoft.VisualBasic.Information.IsNothing(collection) && !this._DisplayCLOnly && firstSegment && collection.Count > segments.Count)
+						if (!Microsoft.VisualBasic.Information.IsNothing(nccode) && !this._DisplayCLOnly && firstSegment && nccode.Count > segments.Count)
 						{
-							double num2 = 0.0;
-							double num3 = 0.0001;
+							double extra = 0.0;
+							double step = 0.0001;
 							if (this._Metric)
 							{
-								num3 = 0.01;
+								step = 0.01;
 							}
-							while (collection.Count > segments.Count)
+							while (nccode.Count > segments.Count)
 							{
 								var sb4 = new System.Text.StringBuilder(2048);
 								// The extra value alternates between 0, +step and back. For
 								// example, with metric units the sequence is 0, 0.01, 0, 0.01.
 								// This way each stacked block at the same point differs slightly
 								// in its move text.
-								this.mw_Motion(ref sb4, "MW_RELMOVE", endpt.X, endpt.Y, endpt.Z, this._Aaxis, this._Baxis, this._Caxis, num2);
-								sb4.Append("F" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(num) + " ");
+								this.mw_Motion(ref sb4, "MW_RELMOVE", endpt.X, endpt.Y, endpt.Z, this._Aaxis, this._Baxis, this._Caxis, extra);
+								sb4.Append("F" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(feedRate) + " ");
 								if (this._BlkNumber > 9)
 								{
 									this._Zero = "";
@@ -315,27 +315,27 @@ namespace mw_CLFile
 								sb4.Append("BLK" + this._Zero + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(this._BlkNumber));
 								if (!this._DisplayCLOnly)
 								{
-									sb4.Append(" #" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(collection[1]));
+									sb4.Append(" #" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(nccode[1]));
 								}
 								this._MWCLDataCol.Add(sb4.ToString());
 								this._BlkNumber++;
-								collection.Remove(1);
-								num2 += num3;
-								num3 = -num3;
+								nccode.Remove(1);
+								extra += step;
+								step = -step;
 								this.lastMove = sb4.ToString();
 								this.lastMoveType = this._MotionMode;
 							}
-							if (collection.Count == 0)
+							if (nccode.Count == 0)
 							{
-								collection = null;
+								nccode = null;
 							}
 						}
 						firstSegment = false;
-						bool flag = false;
+						bool skipLine = false;
 						// The last segment is suppressed only when no NC code remains and it
 						// returns to both the last point and the previous segment end within
 						// 0.0001. That case is a closing duplicate.
-						if (Microsoft.VisualBasic.Information.IsNothing(collection) && !Microsoft.VisualBasic.Information.IsNothing(RuntimeHelpers.GetObjectValue(this._LastPt)))
+						if (Microsoft.VisualBasic.Information.IsNothing(nccode) && !Microsoft.VisualBasic.Information.IsNothing(RuntimeHelpers.GetObjectValue(this._LastPt)))
 						{
 							object distance = Microsoft.VisualBasic.CompilerServices.NewLateBinding.LateGet(this._LastPt, null, "DistanceTo", new object[]
 							{
@@ -343,15 +343,15 @@ namespace mw_CLFile
 							}, null, null, null);
 							if (Microsoft.VisualBasic.CompilerServices.Operators.ConditionalCompareObjectLess(distance, 0.0001, false) && lastSegPt.DistanceTo(endpt) < 0.0001)
 							{
-								flag = true;
+								skipLine = true;
 							}
 						}
-						if (!flag)
+						if (!skipLine)
 						{
 							var sb5 = new System.Text.StringBuilder(2048);
 							this.mw_Motion(ref sb5, "MW_RELMOVE", endpt.X, endpt.Y, endpt.Z, this._Aaxis, this._Baxis, this._Caxis, 0.0);
-							sb5.Append("F" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(num) + " ");
-							if (!Microsoft.VisualBasic.Information.IsNothing(collection))
+							sb5.Append("F" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(feedRate) + " ");
+							if (!Microsoft.VisualBasic.Information.IsNothing(nccode))
 							{
 								if (this._BlkNumber > 9)
 								{
@@ -360,15 +360,15 @@ namespace mw_CLFile
 								sb5.Append("BLK" + this._Zero + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(this._BlkNumber));
 								if (!this._DisplayCLOnly)
 								{
-									sb5.Append(" #" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(collection[1]));
+									sb5.Append(" #" + Microsoft.VisualBasic.CompilerServices.Conversions.ToString(nccode[1]));
 								}
 								this._MWCLDataCol.Add(sb5.ToString());
 								this._BlkNumber++;
-								lastNcCodeStr = Microsoft.VisualBasic.CompilerServices.Conversions.ToString(collection[1]);
-								collection.Remove(1);
-								if (collection.Count == 0)
+								lastNcCodeStr = Microsoft.VisualBasic.CompilerServices.Conversions.ToString(nccode[1]);
+								nccode.Remove(1);
+								if (nccode.Count == 0)
 								{
-									collection = null;
+									nccode = null;
 								}
 							}
 							else
@@ -394,7 +394,7 @@ namespace mw_CLFile
 					else if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(value.GetType().Name.ToUpper(), "CLARC", false) == 0)
 					{
 						CLArc cLArc2 = (CLArc)value;
-						this.CL_Arc_to_MW(cLArc2, ref collection, segments, ref lastNcCodeStr, ref lastSegPt);
+						this.CL_Arc_to_MW(cLArc2, ref nccode, segments, ref lastNcCodeStr, ref lastSegPt);
 					}
 				}
 				this.GetCutBlkData(lastSegPt);
@@ -417,17 +417,17 @@ namespace mw_CLFile
 			var sb6 = new System.Text.StringBuilder(2048);
 			collection = CLA.xdata;
 			this.GetSIMData(collection);
-			double num;
+			double feedRate;
 			if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(this._MotionMode, "RAPID", false) == 0)
 			{
-				num = this.IndexTime_RampCalc(CLA.len, this._RapidRate);
+				feedRate = this.IndexTime_RampCalc(CLA.len, this._RapidRate);
 			}
 			else
 			{
-				num = (double)this._FeedRate;
+				feedRate = this._FeedRate;
 			}
 			Autodesk.AutoCAD.Geometry.Point3d endpt = CLA.endpt;
-			bool flag2 = false;
+			bool skipArc = false;
 			// This path is taken only when no NC code remains and the arc ends back at the last
 			// point. It then decides whether the closing arc of the polyline duplicates the start.
 			if (Microsoft.VisualBasic.Information.IsNothing(nccode) && !Microsoft.VisualBasic.Information.IsNothing(RuntimeHelpers.GetObjectValue(this._LastPt)))
@@ -451,7 +451,7 @@ namespace mw_CLFile
 						// 0.001 units.
 						if (!(cLArc.strpt.DistanceTo(cLArc2.endpt) < 0.001 * this._Units))
 						{
-							flag2 = true;
+							skipArc = true;
 						}
 					}
 					else
@@ -461,7 +461,7 @@ namespace mw_CLFile
 						// and ends at the polyline's final end.
 						if (!(CLA.strpt.DistanceTo(CLA.endpt) > 0.001 * this._Units & CLA.endpt.DistanceTo(cLArc2.endpt) < 0.001 * this._Units))
 						{
-							flag2 = true;
+							skipArc = true;
 						}
 					}
 				}
@@ -471,9 +471,9 @@ namespace mw_CLFile
 			// is below 0.0009 units. The end test is not scaled by _Units, but the radius test is.
 			if (strpt.DistanceTo(endpt) < 0.001 | CLA.radius < 0.0009 * this._Units)
 			{
-				flag2 = true;
+				skipArc = true;
 			}
-			if (!flag2)
+			if (!skipArc)
 			{
 				sb6 = new System.Text.StringBuilder(2048);
 				this.mw_Motion(ref sb6, "MW_RELARCMOVE", endpt.X, endpt.Y, endpt.Z, this._Aaxis, this._Baxis, this._Caxis, 0.0);
@@ -508,7 +508,7 @@ namespace mw_CLFile
 							sb6.Append("CW ");
 						}
 					}
-					sb6.Append("F" + num.ToString(null, null) + " ");
+					sb6.Append("F" + feedRate.ToString(null, null) + " ");
 					// The prior move is written again only when the last collected line is not
 					// already a move, for example after a tool, cut-comp or text line. This way
 					// the arc starts from an explicit position. The collection is 1-based, so
