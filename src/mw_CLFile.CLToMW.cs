@@ -159,12 +159,10 @@ namespace mw_CLFile
 				// already written that was not a stop.
 				if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(this._CutComp.ToUpper(), "OFF", false) == 0 && this._CutCompOn && !this._CutCompInProgress && !this._LastCutCompOutput.StartsWith("MW_CC_STOP") && Microsoft.VisualBasic.CompilerServices.Operators.CompareString(this._LastCutCompOutput, "", false) != 0)
 				{
-					var sb2 = new System.Text.StringBuilder(2048);
-					sb2.Append("MW_CC_STOP");
 					this._CutCompInProgress = false;
 					this._CutComp = "";
-					this._MWCLDataCol.Add(sb2.ToString());
-					this._LastCutCompOutput = sb2.ToString();
+					this._MWCLDataCol.Add("MW_CC_STOP");
+					this._LastCutCompOutput = "MW_CC_STOP";
 				}
 				if (!Microsoft.VisualBasic.Information.IsNothing(nccode) && !this._DisplayCLOnly)
 				{
@@ -413,10 +411,7 @@ namespace mw_CLFile
 		/// </summary>
 		private void CL_Arc_to_MW(CLArc CLA, ref Microsoft.VisualBasic.Collection nccode, Microsoft.VisualBasic.Collection segments, ref string lastnccodestr, ref Point3d lastsegpt)
 		{
-			Microsoft.VisualBasic.Collection collection = null;
-			var sb6 = new System.Text.StringBuilder(2048);
-			collection = CLA.xdata;
-			this.GetSIMData(collection);
+			this.GetSIMData(CLA.xdata);
 			double feedRate;
 			if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(this._MotionMode, "RAPID", false) == 0)
 			{
@@ -475,7 +470,7 @@ namespace mw_CLFile
 			}
 			if (!skipArc)
 			{
-				sb6 = new System.Text.StringBuilder(2048);
+				var sb6 = new System.Text.StringBuilder(2048);
 				this.mw_Motion(ref sb6, "MW_RELARCMOVE", endpt.X, endpt.Y, endpt.Z, this._Aaxis, this._Baxis, this._Caxis, 0.0);
 				// Writes the arc only when its end-point move text differs from the previous move,
 				// and either no arc start has been recorded yet or this end lies at least 1E-05
