@@ -245,9 +245,9 @@ namespace mw_CLFile
                                     {
                                         // Calculate the angle (in degrees) between the projected toolAxisVector and the X-axis vector
                                         //PI = 3.14159265358979
-                                        //degrees = (180 / PI) Â· radians
-                                        //degrees = (180 / 3.14159265358979) Â· radians
-                                        //degrees = 57.29577951308232 Â· radians
+                                        //degrees = (180 / PI) · radians
+                                        //degrees = (180 / 3.14159265358979) · radians
+                                        //degrees = 57.29577951308232 · radians
                                         _Caxis = Conversions.ToDouble(Strings.FormatNumber(57.29577951308232 * xAxisVector.GetAngleTo(new Vector3d(toolAxisVector.X, toolAxisVector.Y, 0), new Vector3d(0, 0, 1)), 2, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False));
                                         _Aaxis = Conversions.ToDouble(Strings.FormatNumber(57.29577951308232 * toolAxisVector.GetAngleTo(new Vector3d(toolAxisVector.X, toolAxisVector.Y, 0), new Vector3d(0, 0, 1)), 2, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False));
                                         //Sometimes these outputs will be 360, which is true from a math perspective, but not a machine perspective.
