@@ -28,7 +28,7 @@ namespace mw_CLFile
                     // key. They never reach the stock or axis parsing below.
                     if (CurrentLine.ToUpper().Contains("COMMENT"))
                     {
-                        if (Strings.InStr(this._Machine.ToString().ToUpper(), "MAESTRO") > 0)
+                        if (Strings.InStr(this._Machine.ToUpper(), "MAESTRO") > 0)
                         {
                             String toolKey = CurrentLine.Replace("COMMENT,", "");
                             toolKey = toolKey.Replace(")", "");
@@ -225,17 +225,17 @@ namespace mw_CLFile
                                 {
                                     CurrentLine = CurrentLine.Replace("TOOL_IJK/", "");
                                     sDataArray = CurrentLine.Split(';');
-                                    string doubleIVal, doubleJVal, doubleKVal;
-                                    doubleIVal = sDataArray[0];
-                                    doubleJVal = sDataArray[1];
-                                    doubleKVal = sDataArray[2];
-                                    Vector3d toolAxisVector = new Vector3d(Conversions.ToDouble(doubleIVal), Conversions.ToDouble(doubleJVal), Conversions.ToDouble(doubleKVal));
+                                    string iValue, jValue, kValue;
+                                    iValue = sDataArray[0];
+                                    jValue = sDataArray[1];
+                                    kValue = sDataArray[2];
+                                    Vector3d toolAxisVector = new Vector3d(Conversions.ToDouble(iValue), Conversions.ToDouble(jValue), Conversions.ToDouble(kValue));
                                     Vector3d xAxisVector = new Vector3d(1, 0, 0);
                                     //what constitutes a 5 axis move in SWITCH? IF it is actually moving because if it's not, we will do compensation calcs unnecessarily
                                     //IJK 0;0;1 means don't em do shit, regardless of if it's officially 5 axis or 3 axis
                                     //Only do compensation if actually operating on edge plane, not when using just the one axis somewhere up the tool that is missing
                                     //both other axes, which would be tool axis vector 0,1,0 or 0,-1,0 or 0,0,-1.
-                                    if (Conversions.ToDouble(doubleIVal) == 0 && Conversions.ToDouble(doubleJVal) == 0 && Conversions.ToDouble(doubleKVal) == 1)
+                                    if (Conversions.ToDouble(iValue) == 0 && Conversions.ToDouble(jValue) == 0 && Conversions.ToDouble(kValue) == 1)
                                     {
                                         _Caxis = 0;
                                         _Aaxis = 0;
@@ -508,11 +508,11 @@ namespace mw_CLFile
             //Create the holder MW_TOOL_DEF Define
             string defn = "MW_TOOL_HLD_DEF " + Strings.FormatNumber(HldBodyDefL * _HolderFactor, _Decs, GroupDigits: TriState.False) + " 0.0 ";
             defn += Strings.FormatNumber((HldBodyDefL * _HolderFactor), _Decs, GroupDigits: TriState.False) + " " + Strings.FormatNumber(ShankDefU, _Decs, GroupDigits: TriState.False);
-            _MWCLDataCol.Add(defn.ToString(), null, null, null);
+            _MWCLDataCol.Add(defn, null, null, null);
 
             defn = "MW_TOOL_ARB_DEF " + Strings.FormatNumber(ArbBodyDefL * _ArborFactor, _Decs, GroupDigits: TriState.False) + " 0.0 ";
             defn += Strings.FormatNumber(ArbBodyDefL * _ArborFactor, _Decs, GroupDigits: TriState.False) + " " + Strings.FormatNumber(ShankDefZ, _Decs, GroupDigits: TriState.False);
-            _MWCLDataCol.Add(defn.ToString(), null, null, null);
+            _MWCLDataCol.Add(defn, null, null, null);
 
             defn = "MW_TOOL_DEF_APT " + Strings.FormatNumber(ToolBodyDefU, _Decs + 2, GroupDigits: TriState.False) + " ";
             defn += Strings.FormatNumber(ToolBodyDefL, _Decs, GroupDigits: TriState.False) + " ";
@@ -554,7 +554,7 @@ namespace mw_CLFile
                 defn += "0 0 0";
             }
 
-            _MWCLDataCol.Add(defn.ToString(), null, null, null);
+            _MWCLDataCol.Add(defn, null, null, null);
             _MWCLDataCol.Add("MW_TOOL_PROFILE_CHORDAL_TOL " + Strings.FormatNumber(this._Tol, _Decs, GroupDigits: TriState.False), null, null, null);
 
             // With an adapter, the length compensation comes from the head's Z shift, reduced by
