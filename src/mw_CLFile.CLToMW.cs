@@ -202,7 +202,7 @@ namespace mw_CLFile
 				}
 				this._LastPt = pt;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				Interaction.MsgBox("mw_CLFile:CL_Text_to_MW - Error in building mw_Text data.", MsgBoxStyle.Critical, null);
 			}
@@ -398,7 +398,7 @@ namespace mw_CLFile
 				this.GetCutBlkData(lastSegPt);
 				this._LastPt = lastSegPt;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				Interaction.MsgBox("mw_CLFile:CL_2DPolyline_to_MW - Error in building mw_2Dpolyline data.", MsgBoxStyle.Critical, null);
 			}
