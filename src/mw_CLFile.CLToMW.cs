@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Runtime.CompilerServices;
 using Microsoft.VisualBasic;
 using Autodesk.AutoCAD.Geometry;
 
@@ -231,7 +230,7 @@ namespace mw_CLFile
 				}
 				// The collection is 1-based, so this reads the first segment. An empty polyline
 				// throws here and ends in the error box.
-				object value = RuntimeHelpers.GetObjectValue(segments[1]);
+				object value = segments[1];
 				Point3d pt;
 				Point3d point3d;
 				if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(value.GetType().Name.ToUpper(), "CLLINE", false) == 0)
@@ -261,7 +260,7 @@ namespace mw_CLFile
 				bool firstSegment = true;
 				foreach (object obj in segments)
 				{
-					value = RuntimeHelpers.GetObjectValue(obj);
+					value = obj;
 					if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(value.GetType().Name.ToUpper(), "CLLINE", false) == 0)
 					{
 						CLLine cLLine2 = (CLLine)value;
@@ -333,7 +332,7 @@ namespace mw_CLFile
 						// The last segment is suppressed only when no NC code remains and it
 						// returns to both the last point and the previous segment end within
 						// 0.0001. That case is a closing duplicate.
-						if (Microsoft.VisualBasic.Information.IsNothing(nccode) && !Microsoft.VisualBasic.Information.IsNothing(RuntimeHelpers.GetObjectValue(this._LastPt)))
+						if (Microsoft.VisualBasic.Information.IsNothing(nccode) && !Microsoft.VisualBasic.Information.IsNothing(this._LastPt))
 						{
 							object distance = Microsoft.VisualBasic.CompilerServices.NewLateBinding.LateGet(this._LastPt, null, "DistanceTo", new object[]
 							{
@@ -425,7 +424,7 @@ namespace mw_CLFile
 			bool skipArc = false;
 			// This path is taken only when no NC code remains and the arc ends back at the last
 			// point. It then decides whether the closing arc of the polyline duplicates the start.
-			if (Microsoft.VisualBasic.Information.IsNothing(nccode) && !Microsoft.VisualBasic.Information.IsNothing(RuntimeHelpers.GetObjectValue(this._LastPt)))
+			if (Microsoft.VisualBasic.Information.IsNothing(nccode) && !Microsoft.VisualBasic.Information.IsNothing(this._LastPt))
 			{
 				object distance = Microsoft.VisualBasic.CompilerServices.NewLateBinding.LateGet(this._LastPt, null, "DistanceTo", new object[]
 				{
@@ -433,8 +432,8 @@ namespace mw_CLFile
 				}, null, null, null);
 				if (Microsoft.VisualBasic.CompilerServices.Operators.ConditionalCompareObjectLess(distance, 0.0001, false))
 				{
-					object value = RuntimeHelpers.GetObjectValue(segments[1]);
-					object value2 = RuntimeHelpers.GetObjectValue(segments[segments.Count]);
+					object value = segments[1];
+					object value2 = segments[segments.Count];
 					string name = value.GetType().Name;
 					string name2 = value2.GetType().Name;
 					if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(name.ToUpper(), "CLARC", false) == 0 && Microsoft.VisualBasic.CompilerServices.Operators.CompareString(name2.ToUpper(), "CLARC", false) == 0)
