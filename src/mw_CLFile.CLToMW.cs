@@ -143,7 +143,7 @@ namespace mw_CLFile
 			try
 			{
 				CLText textData = CLObj.cldata == null ? default(CLText) : (CLText)CLObj.cldata;
-				Autodesk.AutoCAD.Geometry.Point3d pt = textData.pt;
+				Point3d pt = textData.pt;
 				string text = textData.text;
 				Microsoft.VisualBasic.Collection nccode = CLObj.nccode;
 				Microsoft.VisualBasic.Collection xdata = textData.xdata;
@@ -420,7 +420,7 @@ namespace mw_CLFile
 			{
 				feedRate = this._FeedRate;
 			}
-			Autodesk.AutoCAD.Geometry.Point3d endpt = CLA.endpt;
+			Point3d endpt = CLA.endpt;
 			bool skipArc = false;
 			// This path is taken only when no NC code remains and the arc ends back at the last
 			// point. It then decides whether the closing arc of the polyline duplicates the start.
@@ -460,7 +460,7 @@ namespace mw_CLFile
 					}
 				}
 			}
-			Autodesk.AutoCAD.Geometry.Point3d strpt = CLA.strpt;
+			Point3d strpt = CLA.strpt;
 			// A degenerate arc is skipped. That means its ends lie closer than 0.001 or its radius
 			// is below 0.0009 units. The end test is not scaled by _Units, but the radius test is.
 			if (strpt.DistanceTo(endpt) < 0.001 | CLA.radius < 0.0009 * this._Units)
