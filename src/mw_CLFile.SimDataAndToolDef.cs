@@ -9,7 +9,7 @@ namespace mw_CLFile
 {
     public partial class mw_CLFile
     {
-        private void GetSIMData(Microsoft.VisualBasic.Collection xdata)
+        private void GetSIMData(Collection xdata)
         {
             string CurrentLine;
             string[] sDataArray;
@@ -18,11 +18,11 @@ namespace mw_CLFile
             string AxisStr;
 
 
-            if (false == Microsoft.VisualBasic.Information.IsNothing(xdata))
+            if (false == Information.IsNothing(xdata))
             {
                 foreach (var CurrentLine_loopVariable in xdata)
                 {
-                    CurrentLine = Microsoft.VisualBasic.CompilerServices.Conversions.ToString(CurrentLine_loopVariable);
+                    CurrentLine = Conversions.ToString(CurrentLine_loopVariable);
                     // COMMENT lines are used only on machines whose name contains MAESTRO, and
                     // only when the text left after stripping "COMMENT," and ")" is a known tool
                     // key. They never reach the stock or axis parsing below.
@@ -248,8 +248,8 @@ namespace mw_CLFile
                                         //degrees = (180 / PI) · radians
                                         //degrees = (180 / 3.14159265358979) · radians
                                         //degrees = 57.29577951308232 · radians
-                                        _Caxis = Conversions.ToDouble(Strings.FormatNumber(57.29577951308232 * xAxisVector.GetAngleTo(new Vector3d(toolAxisVector.X, toolAxisVector.Y, 0), new Vector3d(0, 0, 1)), 2, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False));
-                                        _Aaxis = Conversions.ToDouble(Strings.FormatNumber(57.29577951308232 * toolAxisVector.GetAngleTo(new Vector3d(toolAxisVector.X, toolAxisVector.Y, 0), new Vector3d(0, 0, 1)), 2, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False, Microsoft.VisualBasic.TriState.False));
+                                        _Caxis = Conversions.ToDouble(Strings.FormatNumber(57.29577951308232 * xAxisVector.GetAngleTo(new Vector3d(toolAxisVector.X, toolAxisVector.Y, 0), new Vector3d(0, 0, 1)), 2, TriState.False, TriState.False, TriState.False));
+                                        _Aaxis = Conversions.ToDouble(Strings.FormatNumber(57.29577951308232 * toolAxisVector.GetAngleTo(new Vector3d(toolAxisVector.X, toolAxisVector.Y, 0), new Vector3d(0, 0, 1)), 2, TriState.False, TriState.False, TriState.False));
                                         //Sometimes these outputs will be 360, which is true from a math perspective, but not a machine perspective.
                                         //These should both be 0. Start from 0 not 360 always.
                                         if (_Caxis == 360)
@@ -337,11 +337,11 @@ namespace mw_CLFile
 
                     if (toolDictionary.TryGetValue(TOOLNAME, out toolData))
                     {
-                        _PrevToolXData = System.Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
+                        _PrevToolXData = Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
                     }
                     else if (toolDictionary.TryGetValue(TNAME, out toolData))
                     {
-                        _PrevToolXData = System.Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
+                        _PrevToolXData = Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
                     }
 
                     _ToolChangeRequired = true;
@@ -359,11 +359,11 @@ namespace mw_CLFile
                             Tuple<MWTool, List<List<string>>> toolData;
                             if (toolDictionary.TryGetValue(TOOLNAME, out toolData))
                             {
-                                _PrevToolXData = System.Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
+                                _PrevToolXData = Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
                             }
                             else if (toolDictionary.TryGetValue(TNAME, out toolData))
                             {
-                                _PrevToolXData = System.Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
+                                _PrevToolXData = Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
                             }
                         }
                     }
@@ -375,11 +375,11 @@ namespace mw_CLFile
                         Tuple<MWTool, List<List<string>>> toolData;
                         if (toolDictionary.TryGetValue(TOOLNAME, out toolData))
                         {
-                            _PrevToolXData = System.Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
+                            _PrevToolXData = Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
                         }
                         else if (toolDictionary.TryGetValue(TNAME, out toolData))
                         {
-                            _PrevToolXData = System.Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
+                            _PrevToolXData = Tuple.Create(toolData.Item1.Number, toolData.Item1.Description);
                         }
                     }
                     // Slave data is cleared whenever a tool line is read. A non-null list here
