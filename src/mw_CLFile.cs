@@ -140,7 +140,7 @@ namespace mw_CLFile {
             // same as the current tool, flag to enable switching to next cutblock is set (OnStartOfCutBlk)
             // obtain next cutblk data from collection into b, set endpt and strpt and if there is a next cutblock available
             // store it in c amd set the nextcutblock available flag.- blk number/toolnumber/toolname.
-            else if (Conversions.ToBoolean(Operators.AndObject((object)(_NextCutBlkAvailable & Operators.CompareString(_MotionMode, "RAPID", false) == 0 & pt.DistanceTo(_NextCutBlkStrPt) < 0.001 * _Units), (object)(_CutBlkDataCol.Count > 0 && Conversions.ToBoolean(Operators.OrObject(Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "ToolNumber", new object[0], null, null, null), (object)_CurrentTool.Number, false), Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "toolName", new object[0], null, null, null), (object)_CurrentTool.Description, false)))))))
+            else if (Conversions.ToBoolean(Operators.AndObject(_NextCutBlkAvailable & Operators.CompareString(_MotionMode, "RAPID", false) == 0 & pt.DistanceTo(_NextCutBlkStrPt) < 0.001 * _Units, _CutBlkDataCol.Count > 0 && Conversions.ToBoolean(Operators.OrObject(Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "ToolNumber", new object[0], null, null, null), _CurrentTool.Number, false), Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "toolName", new object[0], null, null, null), _CurrentTool.Description, false))))))
             {
                 loc = 1;
                 _OnStartOfCutBlk = true;
@@ -167,7 +167,7 @@ namespace mw_CLFile {
                 {
                     loc = 0;
                 }
-                else if (Conversions.ToBoolean(Operators.AndObject((object)(!_OnStartOfCutBlk & pt.DistanceTo(_CutBlkEndPt) < 0.001 * _Units), (object)(_CutBlkDataCol.Count > 0 && Conversions.ToBoolean(Operators.OrObject(Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "ToolNumber", new object[0], null, null, null), (object)_CurrentTool.Number, false), Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "toolName", new object[0], null, null, null), (object)_CurrentTool.Description, false)))))))
+                else if (Conversions.ToBoolean(Operators.AndObject(!_OnStartOfCutBlk & pt.DistanceTo(_CutBlkEndPt) < 0.001 * _Units, _CutBlkDataCol.Count > 0 && Conversions.ToBoolean(Operators.OrObject(Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "ToolNumber", new object[0], null, null, null), _CurrentTool.Number, false), Operators.CompareObjectEqual(NewLateBinding.LateGet(_CutBlkDataCol[1], null, "toolName", new object[0], null, null, null), _CurrentTool.Description, false))))))
                 {
                     loc = 1;
                     _OnStartOfCutBlk = true;
