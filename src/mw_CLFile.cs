@@ -820,10 +820,9 @@ namespace mw_CLFile {
 
         private double VecAngle2Pts(Point3d strpt, Point3d endpt)
         {
-            double getVecAngle = 0d;
             // The angle is measured in the plane through the start point with normal +Z, in
             // radians, which the next line turns into degrees.
-            getVecAngle = strpt.GetVectorTo(endpt).AngleOnPlane(new Plane(strpt, new Vector3d(0d, 0d, 1d)));
+            double getVecAngle = strpt.GetVectorTo(endpt).AngleOnPlane(new Plane(strpt, new Vector3d(0d, 0d, 1d)));
             getVecAngle *= 57.29577951308232d;
             // Rounding to 2 decimals comes before the fold, so an angle of 179.996 rounds to
             // 180.00 and folds to 0.
