@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using System.Text;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
-using Base = Autodesk.AutoCAD.DatabaseServices.Entity;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 
@@ -1023,7 +1022,7 @@ namespace mw_CLFile {
                 bool first = true;
                 foreach (ObjectId id in btr)
                 {
-                    Extents3d entityExtents = ((Base)tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).GeometricExtents;
+                    Extents3d entityExtents = ((Entity)tr.GetObject(id, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).GeometricExtents;
                     if (first)
                     {
                         extents = entityExtents;
