@@ -230,12 +230,12 @@ namespace mw_CLFile
 				}
 				// The collection is 1-based, so this reads the first segment. An empty polyline
 				// throws here and ends in the error box.
-				object value = segments[1];
+				object segment = segments[1];
 				Point3d pt;
 				Point3d point3d;
-				if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(value.GetType().Name.ToUpper(), "CLLINE", false) == 0)
+				if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(segment.GetType().Name.ToUpper(), "CLLINE", false) == 0)
 				{
-					CLLine cLLine = (CLLine)value;
+					CLLine cLLine = (CLLine)segment;
 					pt = cLLine.strpt;
 					point3d = cLLine.endpt;
 					// For a saw head during feed moves, the C axis follows the direction of each
@@ -248,7 +248,7 @@ namespace mw_CLFile
 				}
 				else
 				{
-					CLArc cLArc = (CLArc)value;
+					CLArc cLArc = (CLArc)segment;
 					pt = cLArc.strpt;
 					point3d = cLArc.endpt;
 				}
@@ -260,10 +260,10 @@ namespace mw_CLFile
 				bool firstSegment = true;
 				foreach (object obj in segments)
 				{
-					value = obj;
-					if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(value.GetType().Name.ToUpper(), "CLLINE", false) == 0)
+					segment = obj;
+					if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(segment.GetType().Name.ToUpper(), "CLLINE", false) == 0)
 					{
-						CLLine cLLine2 = (CLLine)value;
+						CLLine cLLine2 = (CLLine)segment;
 						xdata = cLLine2.xdata;
 						this.GetSIMData(xdata);
 						double feedRate;
@@ -388,9 +388,9 @@ namespace mw_CLFile
 							this._LastEndPt = endpt;
 						}
 					}
-					else if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(value.GetType().Name.ToUpper(), "CLARC", false) == 0)
+					else if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(segment.GetType().Name.ToUpper(), "CLARC", false) == 0)
 					{
-						CLArc cLArc2 = (CLArc)value;
+						CLArc cLArc2 = (CLArc)segment;
 						this.CL_Arc_to_MW(cLArc2, ref nccode, segments, ref lastNcCodeStr, ref lastSegPt);
 					}
 				}
@@ -432,28 +432,28 @@ namespace mw_CLFile
 				}, null, null, null);
 				if (Microsoft.VisualBasic.CompilerServices.Operators.ConditionalCompareObjectLess(distance, 0.0001, false))
 				{
-					object value = segments[1];
-					object value2 = segments[segments.Count];
-					string name = value.GetType().Name;
-					string name2 = value2.GetType().Name;
-					if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(name.ToUpper(), "CLARC", false) == 0 && Microsoft.VisualBasic.CompilerServices.Operators.CompareString(name2.ToUpper(), "CLARC", false) == 0)
+					object firstSegment = segments[1];
+					object lastSegment = segments[segments.Count];
+					string firstType = firstSegment.GetType().Name;
+					string lastType = lastSegment.GetType().Name;
+					if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(firstType.ToUpper(), "CLARC", false) == 0 && Microsoft.VisualBasic.CompilerServices.Operators.CompareString(lastType.ToUpper(), "CLARC", false) == 0)
 					{
-						CLArc cLArc = (CLArc)segments[1];
-						CLArc cLArc2 = (CLArc)segments[segments.Count];
+						CLArc firstArc = (CLArc)segments[1];
+						CLArc lastArc = (CLArc)segments[segments.Count];
 						// When both the first and last segments are arcs, the closing arc is
 						// dropped unless the polyline's first start meets its last end within
 						// 0.001 units.
-						if (!(cLArc.strpt.DistanceTo(cLArc2.endpt) < 0.001 * this._Units))
+						if (!(firstArc.strpt.DistanceTo(lastArc.endpt) < 0.001 * this._Units))
 						{
 							skipArc = true;
 						}
 					}
 					else
 					{
-						CLArc cLArc2 = (CLArc)segments[segments.Count];
+						CLArc lastArc = (CLArc)segments[segments.Count];
 						// In the mixed case, the closing arc is kept only if it has real length
 						// and ends at the polyline's final end.
-						if (!(CLA.strpt.DistanceTo(CLA.endpt) > 0.001 * this._Units & CLA.endpt.DistanceTo(cLArc2.endpt) < 0.001 * this._Units))
+						if (!(CLA.strpt.DistanceTo(CLA.endpt) > 0.001 * this._Units & CLA.endpt.DistanceTo(lastArc.endpt) < 0.001 * this._Units))
 						{
 							skipArc = true;
 						}
